@@ -61,8 +61,8 @@ public class ColorPicker : MonoBehaviour
         _color = new Color32(0, 0, 0, 255);
         _colorObject = GameObject.Find("Color Image");
         _redSlider = GameObject.Find("Slider Red").transform.Find("Slider").GetComponent<Slider>();
-        _blueSlider = GameObject.Find("Slider Green").transform.Find("Slider").GetComponent<Slider>();
-        _greenSlider = GameObject.Find("Slider Blue").transform.Find("Slider").GetComponent<Slider>();
+        _blueSlider = GameObject.Find("Slider Blue").transform.Find("Slider").GetComponent<Slider>();
+        _greenSlider = GameObject.Find("Slider Green").transform.Find("Slider").GetComponent<Slider>();
         _image = _colorObject.GetComponent<Image>();
         _scCanvas = transform.parent.gameObject;
     }

@@ -18,6 +18,7 @@ public class DisplayManagerStartPatch
             BindingFlags.NonPublic | BindingFlags.Instance);
         var mDisplaysValue = mDisplaysField?.GetValue(DisplayManager.Instance) as List<Display>;
         StoreCustomizationMod.Furnitures = mDisplaysValue?.Select(d => d.gameObject).ToList();
+        mDisplaysValue?.Where(d => d.DisplayType == DisplayType.Shelves).ToList().ForEach(d => d.gameObject.AddComponent<SCTag>());
         Debug.Log("Furnitures loaded: " + StoreCustomizationMod.Furnitures?.Count);
     }
 }

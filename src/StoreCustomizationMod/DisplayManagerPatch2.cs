@@ -19,8 +19,9 @@ public class DisplayManagerAddDisplayPatch
         var d = mDisplaysValue[mDisplaysValue.Count - 1];
         StoreCustomizationMod.Furnitures.Add(d.gameObject);
 
-        if (d.DisplayType != DisplayType.Shelf)
+        if (d.DisplayType != DisplayType.Shelves)
             return;
+        d.gameObject.AddComponent<SCTag>();
         
         var visuals = d.transform.Find("Visuals").gameObject;
         var shelf = visuals.transform.Find("Shelf_kicg9f").gameObject;

@@ -7,7 +7,7 @@ public class SCTag : MonoBehaviour, IInteractable
 {
     public bool InstantInteract()
     {
-        var scCanvas = GameObject.Find("StoreCustomizer Canvas");
+        var scCanvas = StoreCustomizationMod.ScCanvas;
         if (scCanvas == null)
         {
             Debug.Log("StoreCustomizer: InstantInteract did not found SC Canvas");
@@ -15,6 +15,9 @@ public class SCTag : MonoBehaviour, IInteractable
         }
 
         scCanvas.SetActive(true);
+        var colorPicker = scCanvas.transform.GetChild(0).GetComponent<ColorPicker>();
+        colorPicker.CurrentShelf = gameObject;
+        colorPicker.Open();
         return true;
     }
 

@@ -12,6 +12,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Localization = UnityEngine.Localization;
 
+[assembly: MelonLoader.MelonInfo(typeof(ZenneRel.SIMFirstMod.StoreCustomizationMod), "StoreCustomizer", "1.0.0", "ZenneRel")]
+
 namespace ZenneRel.SIMFirstMod;
 
 public class StoreCustomizationMod : MelonLoader.MelonMod
@@ -184,7 +186,7 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
     #region UI
 
     private GameObject _uiContainer;
-    private GameObject _scCanvas;
+    private static GameObject _scCanvas;
     private TextMeshProUGUI _textFurnitureComponent;
 
 
@@ -214,6 +216,7 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
     }
 
     public static BaseWindow ScAppWindow => _scAppWindow;
+    public static GameObject ScCanvas => _scCanvas;
 
     public static UnityEngine.Color ColorFromHexString(string hex)
     {
@@ -838,6 +841,9 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
             LoadStorageCeilingsObjects();
             LoadStoreCustomizerAppUI();
             LoadDataFromConfig();
+            _scCanvas = UnityEngine.Object.Instantiate(_asset.LoadAsset<GameObject>("StoreCustomizer Canvas"));
+            _scCanvas.transform.GetChild(0).gameObject.AddComponent<ColorPicker>();
+            _scCanvas.SetActive(false);
             
             
             // App Shortcut

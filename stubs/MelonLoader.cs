@@ -22,7 +22,6 @@ public class MelonInfoAttribute : Attribute
 public abstract class MelonMod
 {
     public MelonLogger.Instance LoggerInstance { get; internal set; }
-    public HarmonyLib.Harmony HarmonyInstance { get; internal set; }
 
     public virtual void OnInitializeMelon() { }
 
@@ -41,8 +40,7 @@ public static class MelonHandler
         var info = assembly.GetCustomAttribute<MelonInfoAttribute>();
         var mod = (MelonMod)Activator.CreateInstance(info.SystemType);
         mod.LoggerInstance = new MelonLogger.Instance(info.Name);
-        mod.HarmonyInstance = new HarmonyLib.Harmony(info.Name);
-        mod.HarmonyInstance.PatchAll(assembly);
+        new HarmonyLib.Harmony(info.Name).PatchAll(assembly);
         mod.OnInitializeMelon();
         mod.OnApplicationStart();
         return mod;

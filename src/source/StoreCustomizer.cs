@@ -861,10 +861,10 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
             UnityEngine.Object.Destroy(nameComponent.GetComponent<LocalizeStringEvent>());
             
                 
+            storeCustomizerExe.transform.position = _bankExe.transform.position;
             var bankLocalPosition = _bankExe.transform.localPosition;
             bankLocalPosition.y += diffExes;
             storeCustomizerExe.transform.localPosition = bankLocalPosition;
-            storeCustomizerExe.transform.position = _bankExe.transform.position;
             storeCustomizerExe.transform.rotation = _bankExe.transform.rotation;
             
             // Scale must be 1

@@ -6,7 +6,7 @@ namespace ZenneRel.SIMFirstMod;
 
 [HarmonyPatch(typeof(Computer), "Start")]
 [Obsolete("Obsolete")]
-public class ComputerOperatingSystemStartPatch
+public class ComputerStartPatch
 {
     static void Postfix()
     {

@@ -295,7 +295,7 @@ public struct Vector3
 {
     public float x, y, z;
     public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
-    public void Set(float newX, float newY, float newZ) => (x, y, z) = (newX, newY, newZ);
+    public static Vector3 one => new Vector3(1, 1, 1);
 }
 
 public struct Quaternion

@@ -10,7 +10,6 @@ using UnityEngine.Events;
 using UnityEngine.Localization.Components;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Localization = UnityEngine.Localization;
 
 [assembly: MelonLoader.MelonInfo(typeof(ZenneRel.SIMFirstMod.StoreCustomizationMod), "StoreCustomizer", "1.0.0", "ZenneRel")]
 
@@ -307,7 +306,7 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
     [Obsolete]
     public override void OnApplicationStart()
     {
-        SceneManager.sceneLoaded += (UnityAction<Scene, LoadSceneMode>)OnSceneLoaded;
+        SceneManager.sceneLoaded += OnSceneLoaded;
     }
     
     private void LoadDataFromConfig()
@@ -718,8 +717,7 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
         
         scApp.transform.position = _bankApp.transform.position;
         scApp.transform.rotation = _bankApp.transform.rotation;
-        Vector3 localScale = _bankApp.transform.localScale;
-        scApp.transform.localScale = new Vector3(localScale.x, localScale.y, localScale.z);
+        scApp.transform.localScale = _bankApp.transform.localScale;
         
         var storeInput = scApp.transform.Find("Store Text/Input").gameObject;
         LoadAndInitializeTextInput(storeInput, StoreSignTextEntry, _storeTitleComponent);
@@ -868,9 +866,7 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
             storeCustomizerExe.transform.rotation = _bankExe.transform.rotation;
             
             // Scale must be 1
-            Vector3 scStoreLocalScale = _bankExe.transform.localScale;
-            scStoreLocalScale.Set(1, 1, 1);
-            storeCustomizerExe.transform.localScale = scStoreLocalScale;
+            storeCustomizerExe.transform.localScale = Vector3.one;
             
             FieldInfo storeCustomizerExeOnClick = typeof(ButtonHandler).GetField("m_OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
             Debug.Log("m_OnClick"+(storeCustomizerExeOnClick != null));

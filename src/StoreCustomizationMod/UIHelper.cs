@@ -64,9 +64,9 @@ public class SC_UIHelper
         
         dropdown.captionImage = captionImage;
         
-        var shopWallHexIndex = nameToColor.Values.ToList()
+        var defaultColorIndex = nameToColor.Values.ToList()
             .FindIndex(c => c == defaultColor);
-        dropdown.SetValueWithoutNotify(shopWallHexIndex);
+        dropdown.SetValueWithoutNotify(defaultColorIndex);
 
         var dropdownTitle = dropdownGameObject.transform.Find("Title").gameObject;
         var textMeshProUGUI = dropdownTitle.GetComponent<TextMeshProUGUI>();

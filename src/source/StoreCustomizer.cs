@@ -251,13 +251,13 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
     public static void LoadAppToComputerOS()
     {
         // Get the AppWindows using reflection
-        var MAppWindows = typeof(ComputerOperatingSystem).GetField("m_AppWindows", BindingFlags.NonPublic | BindingFlags.Instance);
+        var appWindowsField = typeof(ComputerOperatingSystem).GetField("m_AppWindows", BindingFlags.NonPublic | BindingFlags.Instance);
         
         // Convert the array to a list (to allow adding new items)
-        var currentAppWindows = new List<BaseWindow>((BaseWindow[])MAppWindows.GetValue(Singleton<ComputerOperatingSystem>.Instance)) { ScAppWindow };
+        var currentAppWindows = new List<BaseWindow>((BaseWindow[])appWindowsField.GetValue(Singleton<ComputerOperatingSystem>.Instance)) { ScAppWindow };
         
         // Use reflection to set the modified array back to the field
-        MAppWindows.SetValue(Singleton<ComputerOperatingSystem>.Instance, currentAppWindows.ToArray());
+        appWindowsField.SetValue(Singleton<ComputerOperatingSystem>.Instance, currentAppWindows.ToArray());
     }
     
     public override void OnInitializeMelon()
@@ -853,10 +853,10 @@ public class StoreCustomizationMod : MelonLoader.MelonMod
             var storeCustomizerExe = UnityEngine.Object.Instantiate(_bankExe, _appShortcuts.transform, true);
             storeCustomizerExe.name = "StoreCustomizer.Exe";
 
-            var nameComponent = storeCustomizerExe.transform.Find("Name").gameObject;
-            Debug.Log("StoreCustomizerName: " + (nameComponent != null));
-            nameComponent.GetComponent<TextMeshProUGUI>().text = "Store Customizer";
-            UnityEngine.Object.Destroy(nameComponent.GetComponent<LocalizeStringEvent>());
+            var nameObject = storeCustomizerExe.transform.Find("Name").gameObject;
+            Debug.Log("StoreCustomizerName: " + (nameObject != null));
+            nameObject.GetComponent<TextMeshProUGUI>().text = "Store Customizer";
+            UnityEngine.Object.Destroy(nameObject.GetComponent<LocalizeStringEvent>());
             
                 
             storeCustomizerExe.transform.position = _bankExe.transform.position;
